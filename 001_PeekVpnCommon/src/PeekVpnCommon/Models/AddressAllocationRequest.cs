@@ -1,0 +1,10 @@
+using System;
+
+namespace PeekVpn.Common.Models
+{
+    public class AddressAllocationRequest : ICommunicationMessage
+    {
+        public String Token { get; set; }
+        public string Dummy { get; set; }
+    }
+}

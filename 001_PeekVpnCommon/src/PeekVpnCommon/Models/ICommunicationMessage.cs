@@ -1,0 +1,7 @@
+namespace PeekVpn.Common.Models
+{
+    public class ICommunicationMessage
+    {
+    }
+
+}

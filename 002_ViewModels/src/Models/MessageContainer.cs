@@ -1,0 +1,11 @@
+using System;
+
+namespace ZenroDor.Models
+{
+    public class MessageContainer
+    {
+        public Type Type { get; set; }
+
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using CommunityToolkit.Mvvm.Input;
+using ZenroDor.Commons;
+using ZenroDor.Commons.Helpers;
+using ZenroDor.Commons.Interfaces;
+using ZenroDor.Components.ViewModels.PaymentMethods;
+using ZenroDor.ViewModels;
+
+namespace ZenroDor.ViewModels.PaymentMethods;
+
+internal class NowPaymentsPaymentMethodViewModel : CommunityToolkit.Mvvm.ComponentModel.ObservableObject, IPaymentMethodViewModel
+{
+    public string Name => "NowPayments";
+    public async Task Purchase(Models.PlanViewModel planViewModel, Services.RemoteService remoteService)
+    {
+        var response = await remoteService.CreateNowPaymentsInvoiceAsync(planViewModel.PlanPeriodId);
+        if (response?.Success != true)
+        {
+            throw new UserException($"Unable to create {Name} subscription link");
+        }
+
+        if (!string.IsNullOrEmpty(response.Link.AbsoluteUri))
+        {
+            ProcessHelper.OpenWebBrowserLink(response.Link.AbsoluteUri);
+        }
+
+        await Task.Delay(3000);
+    }
+}

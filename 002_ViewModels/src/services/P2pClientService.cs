@@ -1,0 +1,132 @@
+using System.Buffers.Binary;
+using System.Net;
+using System.Net.Quic;
+using System.Net.Security;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using ZenroDor.Commons;
+using ZenroDor.Models;
+using PeekVpn.Common;
+using PeekVpn.Common.Models;
+
+namespace ZenroDor.Services;
+
+internal class P2pClientService
+{
+    private QuicConnection _connection;
+    private QuicStream _transportStream;
+    private QuicStream _communicationStream;
+    private ServerInfo _serverInfo;
+    private CancellationTokenSource _cancellationTokenSource;
+
+    public async Task Connect(ServerInfo serverInfo)
+    {
+        _serverInfo = serverInfo;
+        var options = CreateConnectionOptions();
+        _cancellationTokenSource = new();
+
+        try
+        {
+            _connection = await QuicConnection.ConnectAsync(options);
+        }
+        catch (AuthenticationException aex)
+        {
+            throw new UserException("Authentication error");
+        }
+        catch (Exception ex)
+        {
+            throw new UserException("Unable to connect to the server");
+        }
+
+        _transportStream = await _connection.OpenOutboundStreamAsync(QuicStreamType.Bidirectional,
+            _cancellationTokenSource.Token);
+        _communicationStream = await _connection.OpenOutboundStreamAsync(QuicStreamType.Bidirectional,
+            _cancellationTokenSource.Token);
+        Task.Run(MessageReader);
+    }
+
+    private async Task MessageReader()
+    {
+        while (!_cancellationTokenSource.IsCancellationRequested)
+        {
+            try
+            {
+                var message = await _communicationStream.ReadMessage(_cancellationTokenSource.Token);
+                if (message is null) continue;
+                OnMessage?.Invoke(message);
+            }
+            catch (QuicException)
+            {
+                break;
+            }
+            catch
+            {
+            }
+        }
+    }
+
+    public Task WaitConnectionEnd()
+    {
+        return Task.WhenAny([
+            _transportStream.ReadsClosed,
+            _transportStream.WritesClosed,
+            _communicationStream.ReadsClosed,
+            _communicationStream.WritesClosed,
+        ]);
+    }
+
+    public async Task SendMessage<T>(T message) where T : ICommunicationMessage
+    {
+        await _communicationStream.SendMessage(message);
+    }
+
+    public async Task<int> SendData(byte[] buffer, int count)
+    {
+        Span<byte> span = new byte[count + 2];
+        BinaryPrimitives.WriteUInt16BigEndian(span, (ushort)count);
+        buffer.AsSpan(0, count).CopyTo(span.Slice(2));
+
+        await _transportStream.WriteAsync(span.ToArray()).ConfigureAwait(false);
+        return count;
+    }
+
+    public async Task<int> Receive(Memory<byte> buffer)
+    {
+        return await _transportStream.ReadAsync(buffer).ConfigureAwait(false);
+    }
+
+    public async Task Disconnect()
+    {
+        if (_connection is not null)
+            await _connection.CloseAsync(11);
+        if (_transportStream is not null)
+            await _transportStream.DisposeAsync();
+    }
+
+    public IPAddress[] GetExcludedIAddresses()
+    {
+        return [_serverInfo.EndPoint.Address];
+    }
+
+    private QuicClientConnectionOptions CreateConnectionOptions()
+    {
+        return new()
+        {
+            IdleTimeout = TimeSpan.FromSeconds(120),
+            RemoteEndPoint = _serverInfo.EndPoint,
+            DefaultStreamErrorCode = 10,
+            DefaultCloseErrorCode = 11,
+            ClientAuthenticationOptions = new()
+            {
+                TargetHost = _serverInfo.Sni,
+                ApplicationProtocols =
+                [
+                    new SslApplicationProtocol("h3")
+                ],
+            }
+        };
+    }
+
+    private event DataHandler OnRespond = _ => { };
+    public event MessageHandler OnMessage = _ => { };
+}
