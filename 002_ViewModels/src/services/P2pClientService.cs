@@ -90,9 +90,10 @@ internal class P2pClientService
         return count;
     }
 
-    public async Task<int> Receive(Memory<byte> buffer)
+    public async Task<byte[]> ReceiveData(byte[] buffer, CancellationToken cancellationToken)
     {
-        return await _transportStream.ReadAsync(buffer).ConfigureAwait(false);
+        var count = await _transportStream.ReadAsync(buffer, cancellationToken).ConfigureAwait(false);
+        return buffer[..count];
     }
 
     public async Task Disconnect()

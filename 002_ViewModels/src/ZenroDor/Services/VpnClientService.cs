@@ -284,7 +284,7 @@ internal class VpnClientService
                             for (int i = 0; i < packet.Length; i++)
                                 Marshal.WriteByte(outPacket1, i, packet[i]);
 
-                            _statistic.SetRecv(packet.Length);
+                            _statistic.SetReceived(packet.Length);
                             WintunWrapper.WintunSendPacket(session, outPacket1);
 
                     }

@@ -153,7 +153,7 @@ internal partial class SubscriptionViewModel : ObservableObject, ITabViewModel
             var timeClosureDate = accountInfo.Result.ExpiresAt - DateTime.UtcNow;
             AccountSubscriptionInfo = $"{Math.Ceiling(Math.Max(0, timeClosureDate.TotalDays))} days • to {accountInfo.Result.ExpiresAt:d}";
 
-            IsActiveSubscription = accountInfo.Result.Status == SubscriptionStatus.Active && timeClosureDate > TimeSpan.Zero;
+            IsActiveSubscription = accountInfo.Result.Status == ResultStatus.Active && timeClosureDate > TimeSpan.Zero;
 
             var paidPlanPeriods = planPeriods.Result.Where(x => !x.IsTrial);
             IEnumerable<PaymentPeriodViewModel> paymentPeriods = paidPlanPeriods.GroupBy(pp => pp.BillingCycleDays,
@@ -188,7 +188,7 @@ internal partial class SubscriptionViewModel : ObservableObject, ITabViewModel
                         .Select(feature => new PlanFeatureViewModel
                         {
                             Type = feature,
-                            Enabled = (plan.Features.Value & feature) != 0,
+                            Enabled = ((PlanFeature)plan.Features.Value & feature) != 0,
                             Description = EnumHelper.GetDescription(feature)
                         })
                         .Where(p => p.Type != PlanFeature.None)

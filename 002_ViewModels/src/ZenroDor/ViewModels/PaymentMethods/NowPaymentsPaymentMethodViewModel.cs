@@ -10,7 +10,7 @@ namespace ZenroDor.ViewModels.PaymentMethods;
 internal class NowPaymentsPaymentMethodViewModel : CommunityToolkit.Mvvm.ComponentModel.ObservableObject, IPaymentMethodViewModel
 {
     public string Name => "NowPayments";
-    public async Task Purchase(Models.PlanViewModel planViewModel, Services.RemoteService remoteService)
+    public async Task Purchase(PlanViewModel planViewModel, Services.RemoteService remoteService)
     {
         var response = await remoteService.CreateNowPaymentsInvoiceAsync(planViewModel.PlanPeriodId);
         if (response?.Success != true)

@@ -1,0 +1,5 @@
+namespace ZenroDor.Commons;
+
+internal class UserException(string message) : Exception(message);
+
+internal class SubscriptionExpiredException : Exception;

@@ -1,0 +1,6 @@
+namespace ZenroDor.ViewModels;
+
+internal interface IContentViewModel
+{
+    Task OnLoad();
+}
