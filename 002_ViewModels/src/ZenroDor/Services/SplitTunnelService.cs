@@ -16,8 +16,8 @@ namespace ZenroDor.Services
 
         public async Task<IEnumerable<IPAddress>> GetExcludeList()
         {
-            var splitTunnelingDisabled = await _storageService.ReadAsync<bool>("SplitTunnelingDisabled");
-            if (splitTunnelingDisabled) return Array.Empty<IPAddress>();
+            var splitTunnelingEnabled = await _storageService.ReadAsync<bool>("SplitTunnelingDisabled");
+            if (!splitTunnelingEnabled) return Array.Empty<IPAddress>();
             var excludedAddresses = await _storageService.ReadAsync<ExcludedAddress[]>("ExcludedAddress");
             excludedAddresses ??= Array.Empty<ExcludedAddress>();
             

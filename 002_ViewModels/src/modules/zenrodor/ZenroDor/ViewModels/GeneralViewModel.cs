@@ -242,6 +242,9 @@ internal partial class GeneralViewModel : ObservableObject, ITabViewModel
 
         await UpdateServers();
 
+        if (IsAutoStartOn && State == ClientStatus.Ready && await _secureStorageService.ReadAsync<bool>("IsVpnStarted"))
+            await Connect();
+
         _refreshTimer.Tick += RefreshTick;
         _refreshTimer.Interval = TimeSpan.FromMinutes(10);
         _refreshTimer.Start();
