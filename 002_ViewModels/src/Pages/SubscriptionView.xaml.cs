@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ZenroDor.Pages;
+
+public partial class SubscriptionView : UserControl
+{
+    public SubscriptionView()
+    {
+        InitializeComponent();
+    }
+}
