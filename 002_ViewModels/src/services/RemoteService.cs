@@ -15,7 +15,7 @@ internal class RemoteService
     private RemoteClient? _client;
     private Dictionary<string, CachedResponse> _cache = [];
 
-    public string BaseUrl => _client?.BaseUrl ?? "https://api.vpnservice.example/";
+    public string BaseUrl => _client?.BaseUrl ?? Environment.GetEnvironmentVariable("ZENRODOR_API_URL") ?? "https://api.vpnservice.example/";
 
     private RemoteClient GetClient()
     {

@@ -1,0 +1,1 @@
+ZenroDor.ApiServer.StubApi.Create(args).Run();
