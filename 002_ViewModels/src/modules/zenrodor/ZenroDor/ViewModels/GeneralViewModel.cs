@@ -136,7 +136,7 @@ internal partial class GeneralViewModel : ObservableObject, ITabViewModel
                 Error = description;
                 State = ClientStatus.Error;
             }
-            else if (status == VpnClientServiceStatus.Ready)
+            else if (status == VpnClientServiceStatus.Ready || status == VpnClientServiceStatus.Stopped)
             {
                 SessionInfo?.Stop();
                 SessionInfo = null;
