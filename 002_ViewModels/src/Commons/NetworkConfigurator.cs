@@ -49,7 +49,9 @@ internal static class NetworkConfigurator
 
     public static void SetStaticIPv4(string interfaceName, string ip, string mask)
     {
-        Run("netsh", $"interface ipv4 set address name=\"{interfaceName}\" static {ip} {mask}");
+        var networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => x.Description == interfaceName || x.Name == interfaceName)
+                               ?? throw new UserException($"Network interface '{interfaceName}' not found");
+        Run("netsh", $"interface ipv4 set address name=\"{networkInterface.Name}\" static {ip} {mask}");
     }
 
     public static void AddRoute(IPAddress destination, IPAddress mask, IPAddress gateway, uint interfaceIndex, uint metric)
