@@ -6,11 +6,11 @@ namespace ZenroDor.Tests;
 public class PeekVpnCommonTests
 {
     [Fact]
-    public void RangeEnumeratesFromItsStartUpToButNotIncludingItsEnd()
+    public void RangeEnumeratesFromItsStartToItsEnd()
     {
         var range = new IPAddressRange(IPAddress.Parse("10.0.0.254"), IPAddress.Parse("10.0.1.1"));
 
-        Assert.Equal(["10.0.0.254", "10.0.0.255", "10.0.1.0"], range.Select(x => x.ToString()));
+        Assert.Equal(["10.0.0.254", "10.0.0.255", "10.0.1.0", "10.0.1.1"], range.Select(x => x.ToString()));
         Assert.Equal("10.0.0.254-10.0.1.1", range.ToString());
     }
 

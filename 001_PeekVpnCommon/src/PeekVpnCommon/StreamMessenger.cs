@@ -26,12 +26,27 @@ namespace PeekVpn.Common
         {
             var buffer = new byte[1024];
             var messageStringBuilder = new StringBuilder();
+            var decoder = Encoding.UTF8.GetDecoder();
+            var receivedChars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
+            var depth = 0;
+            var inString = false;
+            var escaped = false;
             while (!cancellationToken.IsCancellationRequested)
             {
                 var chars = await stream.ReadAsync(buffer, cancellationToken);
-                var receivedString = Encoding.UTF8.GetString(buffer, 0, chars);
-                messageStringBuilder.Append(receivedString);
-                if (chars < buffer.Length)
+                var charCount = decoder.GetChars(buffer, 0, chars, receivedChars, 0);
+                messageStringBuilder.Append(receivedChars, 0, charCount);
+                var complete = false;
+                foreach (var c in receivedChars.AsSpan(0, charCount))
+                {
+                    if (escaped) escaped = false;
+                    else if (c == '\\') escaped = inString;
+                    else if (c == '"') inString = !inString;
+                    else if (!inString && c == '{') depth++;
+                    else if (!inString && c == '}') complete = --depth == 0;
+                }
+
+                if (chars == 0 || complete)
                 {
                     break;
                 }
