@@ -99,7 +99,11 @@ public class ApiTests(ApiStubs stubs) : IClassFixture<ApiStubs>
         var remote = await LoggedIn(stubs.Trial);
         var main = new MainViewModel();
         Ioc.Default.ConfigureServices(new ServiceCollection().AddSingleton(main).BuildServiceProvider());
-        var dialog = new EditEmailDialogViewModel(remote) { Name = "Ann Lee", Email = "ann.lee@example.com" };
+        var dialog = new EditEmailDialogViewModel(remote) { Email = "ann.lee@example.com" };
+        var sendEnabled = false;
+        dialog.SendVerificationCodeCommand.CanExecuteChanged += (_, _) => sendEnabled = dialog.SendVerificationCodeCommand.CanExecute(null);
+        dialog.Name = "Ann Lee";
+        Assert.True(sendEnabled);
         var shown = main.ShowDialog(dialog);
 
         _ = dialog.SendVerificationCodeCommand.ExecuteAsync(null);

@@ -85,7 +85,8 @@ internal static class NetworkConfigurator
             RedirectStandardOutput = true,
             RedirectStandardError = true
         })!;
-        var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEnd() + error.Result;
         process.WaitForExit();
         if (process.ExitCode != 0)
             throw new InvalidOperationException($"{fileName} {arguments} failed ({process.ExitCode}): {output}");

@@ -20,6 +20,7 @@ namespace ZenroDor.ViewModels
         [ObservableProperty]
         [NotifyDataErrorInfo]
         [NotifyCanExecuteChangedFor(nameof(ContinueCommand))]
+        [NotifyCanExecuteChangedFor(nameof(SendVerificationCodeCommand))]
         [Required]
         [Length(1, 300)]
         private string name;

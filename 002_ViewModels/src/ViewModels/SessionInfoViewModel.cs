@@ -62,6 +62,7 @@ namespace ZenroDor.ViewModels
 
         public void Dispose()
         {
+            _refreshTimer?.Stop();
             _refreshTimer = null;
         }
     }

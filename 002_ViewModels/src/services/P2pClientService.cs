@@ -8,6 +8,7 @@ using ZenroDor.Commons;
 using ZenroDor.Models;
 using PeekVpn.Common;
 using PeekVpn.Common.Models;
+using Serilog;
 
 namespace ZenroDor.Services;
 
@@ -52,15 +53,17 @@ internal class P2pClientService
             try
             {
                 var message = await _communicationStream.ReadMessage(_cancellationTokenSource.Token);
-                if (message is null) continue;
+                if (message is null) break;
                 OnMessage?.Invoke(message);
             }
             catch (QuicException)
             {
                 break;
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Logger.Warning(ex, "Unable to read a message");
+                break;
             }
         }
     }
@@ -98,10 +101,13 @@ internal class P2pClientService
 
     public async Task Disconnect()
     {
+        _cancellationTokenSource?.Cancel();
         if (_connection is not null)
-            await _connection.CloseAsync(11);
+            await _connection.DisposeAsync();
         if (_transportStream is not null)
             await _transportStream.DisposeAsync();
+        if (_communicationStream is not null)
+            await _communicationStream.DisposeAsync();
     }
 
     public IPAddress[] GetExcludedIAddresses()

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Text.Json.Serialization;
 using ZenroDor.Commons;
 using ZenroDor.Models;
@@ -13,7 +14,7 @@ namespace ZenroDor.Services;
 internal class RemoteService
 {
     private RemoteClient? _client;
-    private Dictionary<string, CachedResponse> _cache = [];
+    private ConcurrentDictionary<string, CachedResponse> _cache = new();
 
     public string BaseUrl => _client?.BaseUrl ?? Environment.GetEnvironmentVariable("ZENRODOR_API_URL") ?? "https://api.vpnservice.example/";
 
@@ -30,7 +31,7 @@ internal class RemoteService
             {
                 Timeout = TimeSpan.FromSeconds(60),
             };
-            _client = new RemoteClient(BaseUrl, httpClient);
+            Interlocked.CompareExchange(ref _client, new RemoteClient(BaseUrl, httpClient), null);
         }
 
         return _client;
@@ -99,10 +100,7 @@ internal class RemoteService
                             RequestDate = DateTime.Now,
                             Response = requestResult,
                         };
-                        if (_cache.ContainsKey(actionName))
-                            _cache[actionName] = newCache;
-                        else
-                            _cache.Add(actionName, newCache);
+                        _cache[actionName] = newCache;
                     }
 
                     return requestResult;
@@ -115,7 +113,7 @@ internal class RemoteService
                         return resp;
                     }
 
-                    throw new ApiException("Unable reach destination server", 401, string.Empty, null, ex);
+                    throw new ApiException("Unable reach destination server", (int?)ex.StatusCode ?? 0, string.Empty, null, ex);
                 }
                 catch (IOException ex)
                 {
@@ -125,7 +123,7 @@ internal class RemoteService
                         return resp;
                     }
 
-                    throw new ApiException("Unexpected network error", 401, String.Empty, null, ex);
+                    throw new ApiException("Unexpected network error", 0, String.Empty, null, ex);
                 }
                 catch (Exception ex)
                 {
@@ -135,7 +133,7 @@ internal class RemoteService
                         return resp;
                     }
 
-                    throw new ApiException("Unexpected network error occurred", 401, string.Empty, null, ex);
+                    throw new ApiException("Unexpected network error occurred", (ex as ApiException)?.StatusCode ?? 0, string.Empty, null, ex);
                 }
             }
             catch (Exception ex)
@@ -182,7 +180,7 @@ internal class RemoteService
             {
                 var client = (_client ?? GetClient());
                 int randomValue = Random.Shared.Next(0, 10000);
-                var cts = new CancellationTokenSource();
+                using var cts = new CancellationTokenSource();
                 cts.CancelAfter(10000);
                 var response =
                     await client.V1PingAsync(new Body3()
@@ -217,7 +215,7 @@ internal class RemoteService
             async () => await GetClient().V1AccountAsync(new()
             {
                 NoCache = noCache,
-            }), TimeSpan.FromSeconds(60));
+            }), TimeSpan.FromSeconds(noCache ? 0 : 60));
     }
 
     public async Task<Response14> SendVerificationCode(string name, string email)

@@ -3,6 +3,7 @@ using ZenroDor.Models;
 using PeekVpn.Common.Models;
 using Serilog;
 using System.Buffers;
+using System.Buffers.Binary;
 using System.Net;
 using System.Net.Quic;
 using System.Runtime.InteropServices;
@@ -128,13 +129,15 @@ internal class VpnClientService
                     throw new UserException("Unable to create session");
                 }
 
-                var dataSender = await DataSender(session, _cancellationTokenSource.Token);
-                var dataReceiver = await DataReceiver(session, _cancellationTokenSource.Token);
+                using var sessionCancellation = CancellationTokenSource.CreateLinkedTokenSource(_cancellationTokenSource.Token);
+                var dataSender = await DataSender(session, sessionCancellation.Token);
+                var dataReceiver = await DataReceiver(session, sessionCancellation.Token);
 
 
                 OnStatusChanged?.Invoke(VpnClientServiceStatus.Connected, string.Empty);
 
                 await Task.WhenAny(new[] { dataReceiver, dataSender, _p2pService.WaitConnectionEnd() });
+                sessionCancellation.Cancel();
                 adapterDisposeTask = Task.WhenAll(new[] { dataReceiver, dataSender });
                 OnStatusChanged?.Invoke(VpnClientServiceStatus.Stopped, string.Empty);
             }
@@ -157,6 +160,7 @@ internal class VpnClientService
             }
             finally
             {
+                await _p2pService.Disconnect();
                 await UninstallVpnClient();
                 if (adapterDisposeTask != null) await adapterDisposeTask; // wait for data sender and receiver to stop
                 ReleaseAdapterSession(session);
@@ -191,6 +195,7 @@ internal class VpnClientService
         {
             return tsc.Task.Result;
         }
+        _p2pService.OnMessage -= messageHandler;
         return null;
     }
 
@@ -210,55 +215,22 @@ internal class VpnClientService
             var outDataPackets = ArrayPool<byte>.Shared.Rent((int)DataMessageLimit);
             try
             {
-                int expectedSize = 0;
-                int messageSize = 0;
-                var incompleteData = false;
+                byte[] incompleteData = [];
                 while (!_cancellationTokenSource.IsCancellationRequested && !cancellationToken.IsCancellationRequested)
                 {
                     try
                     {
-                        var packet = await _p2pService.ReceiveData(outDataPackets, cancellationToken);
-                        if (packet is null || packet.Length == 0) continue;
+                        var received = await _p2pService.ReceiveData(outDataPackets, cancellationToken);
+                        if (received is null || received.Length == 0) continue;
+                        received = [.. incompleteData, .. received];
 
-                        for (int offset = 0; offset < packet.Length;)
+                        var offset = 0;
+                        for (int messageSize; received.Length - offset >= 2; offset += 2 + messageSize)
                         {
-                            if (incompleteData)
-                            {
-                                if (messageSize < 0 || packet.Length > outDataPackets.Length - messageSize)
-                                {
-                                    incompleteData = false;
-                                    messageSize = 0;
-                                    throw new InvalidDataException("Received data exceeds the receive buffer.");
-                                }
-                                Buffer.BlockCopy(packet, 0, outDataPackets, messageSize, packet.Length);
-                                offset += (packet.Length - messageSize);
-                                messageSize += packet.Length;
-                                incompleteData = false;
+                            messageSize = BinaryPrimitives.ReadUInt16BigEndian(received.AsSpan(offset));
+                            if (messageSize > received.Length - offset - 2)
                                 break;
-                            }
-                            else
-                            {
-                                expectedSize = BitConverter.ToInt32(packet, offset);
-                                messageSize = expectedSize - offset;
-                                if (messageSize <= 0 || messageSize > packet.Length - offset || messageSize > outDataPackets.Length)
-                                {
-                                    messageSize = 0;
-                                    throw new InvalidDataException($"Invalid message size {expectedSize} at offset {offset}.");
-                                }
-                            }
-
-                            if (messageSize > 0)
-                            {
-                                Buffer.BlockCopy(packet, offset, outDataPackets, 0, messageSize);
-                                offset += messageSize;
-                                incompleteData = true;
-                            }
-
-                            if (incompleteData)
-                                break;
-                            else
-                                messageSize = 0;
-                        }
+                            var packet = received[(offset + 2)..(offset + 2 + messageSize)];
 
                             var outPacket1 = WintunWrapper.WintunAllocateSendPacket(session, (uint)packet.Length);
                             if (outPacket1 == nint.Zero)
@@ -286,7 +258,8 @@ internal class VpnClientService
 
                             _statistic.SetReceived(packet.Length);
                             WintunWrapper.WintunSendPacket(session, outPacket1);
-
+                        }
+                        incompleteData = received[offset..];
                     }
                     catch (TaskCanceledException)
                     {
@@ -374,7 +347,8 @@ internal class VpnClientService
     {
         var guidExtension = Guid.Empty;
         // Try to open an existing Wintun interface with the name
-        _adapter = WintunWrapper.WintunOpenAdapter(vpnAdapterName);
+        if (_adapter == nint.Zero)
+            _adapter = WintunWrapper.WintunOpenAdapter(vpnAdapterName);
         if (_adapter == nint.Zero)
         {
             // If the adapter doesn't exist, try to create a new one
@@ -419,62 +393,70 @@ internal class VpnClientService
 
         try
         {
-            NetworkConfigurator.SetStaticIPv4(vpnClientAdapterName + " Tunnel", clientIpAddress.ToString(), tunMask);
-        }
-        catch (Exception ex)
-        {
-            Log.Logger.Error(ex, $"Unable to set static IP {clientIpAddress}");
-        }
+            try
+            {
+                NetworkConfigurator.SetStaticIPv4(vpnClientAdapterName + " Tunnel", clientIpAddress.ToString(), tunMask);
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error(ex, $"Unable to set static IP {clientIpAddress}");
+            }
 
-        var defaultGateway = IPAddress.Parse(_defaultNetworkConfig.DefaultGateway);
-        var defaultInterfaceName = _defaultNetworkConfig.DefaultInterfaceName;
-        var defaultInterfaceIndex = _defaultNetworkConfig.DefaultInterfaceIndex;
+            var defaultGateway = IPAddress.Parse(_defaultNetworkConfig.DefaultGateway);
+            var defaultInterfaceName = _defaultNetworkConfig.DefaultInterfaceName;
+            var defaultInterfaceIndex = _defaultNetworkConfig.DefaultInterfaceIndex;
 
-        var defaultInterfaceMetric = (uint)5000;//big number
-        var vpnInterfaceMetric = (uint)5;
-        //exclude vpn server ip from routing
-        var allExcludedIps = await GetExcludedIAddresses();
-        foreach (var excludedIpEp in allExcludedIps)
-        {
+            var defaultInterfaceMetric = (uint)5000;//big number
+            var vpnInterfaceMetric = (uint)5;
+            //exclude vpn server ip from routing
+            var allExcludedIps = await GetExcludedIAddresses();
+            foreach (var excludedIpEp in allExcludedIps)
+            {
+                NetworkConfigurator.AddRoute(
+                    excludedIpEp,
+                    IPAddress.Broadcast,
+                    defaultGateway,
+                    defaultInterfaceIndex,
+                    defaultInterfaceMetric);
+            }
+
+            var vpnInterfaceIndex = NetworkConfigurator.GetInterfaceIndexByName(vpnClientAdapterName);
+
+            NetworkConfigurator.SetIpv6InterfaceState(defaultInterfaceName, false);
+
             NetworkConfigurator.AddRoute(
-                excludedIpEp,
+                IPAddress.Any,
+                IPAddress.Any,
+                NetworkConfigurator.WinTunServerIpv4,
+                vpnInterfaceIndex,
+                vpnInterfaceMetric);
+
+            NetworkConfigurator.SetDnsClientServerAddress(vpnInterfaceIndex, ["1.1.1.1", "8.8.8.8"]);
+            NetworkConfigurator.AddRoute(
+                IPAddress.Parse("1.1.1.1"),
                 IPAddress.Broadcast,
-                defaultGateway,
-                defaultInterfaceIndex,
+                NetworkConfigurator.WinTunServerIpv4,
+                vpnInterfaceIndex,
                 defaultInterfaceMetric);
+            NetworkConfigurator.AddRoute(
+                IPAddress.Parse("8.8.8.8"),
+                IPAddress.Broadcast,
+                NetworkConfigurator.WinTunServerIpv4,
+                vpnInterfaceIndex,
+                defaultInterfaceMetric);
+
+            NetworkConfigurator.SetIpv4InterfaceMtu(vpnInterfaceIndex, 1380);
+
+            await _killSwitchService.StartIfEnabled(vpnClientAdapterName, allExcludedIps);
+
+            Log.Logger.Information("Installing VPN Client network params finished.");
+            return session;
         }
-
-        var vpnInterfaceIndex = NetworkConfigurator.GetInterfaceIndexByName(vpnClientAdapterName);
-
-        NetworkConfigurator.SetIpv6InterfaceState(defaultInterfaceName, false);
-
-        NetworkConfigurator.AddRoute(
-            IPAddress.Any,
-            IPAddress.Any,
-            NetworkConfigurator.WinTunServerIpv4,
-            vpnInterfaceIndex,
-            vpnInterfaceMetric);
-
-        NetworkConfigurator.SetDnsClientServerAddress(vpnInterfaceIndex, ["1.1.1.1", "8.8.8.8"]);
-        NetworkConfigurator.AddRoute(
-            IPAddress.Parse("1.1.1.1"),
-            IPAddress.Broadcast,
-            NetworkConfigurator.WinTunServerIpv4,
-            defaultInterfaceIndex,
-            defaultInterfaceMetric);
-        NetworkConfigurator.AddRoute(
-            IPAddress.Parse("8.8.8.8"),
-            IPAddress.Broadcast,
-            NetworkConfigurator.WinTunServerIpv4,
-            defaultInterfaceIndex,
-            defaultInterfaceMetric);
-
-        NetworkConfigurator.SetIpv4InterfaceMtu(vpnInterfaceIndex, 1380);
-
-        await _killSwitchService.StartIfEnabled(vpnClientAdapterName, allExcludedIps);
-
-        Log.Logger.Information("Installing VPN Client network params finished.");
-        return session;
+        catch
+        {
+            ReleaseAdapterSession(session);
+            throw;
+        }
     }
 
     private void ReleaseAdapterSession(nint session)

@@ -122,6 +122,7 @@ internal partial class SubscriptionViewModel : ObservableObject, ITabViewModel
         {
             IsEnabled = false;
             ShowProgress = true;
+            Error = null;
 
             Response5? plans = await _remoteService.GetPlansAsync();
             Response7? planPeriods = await _remoteService.GetPlanPeriodsAsync();
@@ -133,7 +134,7 @@ internal partial class SubscriptionViewModel : ObservableObject, ITabViewModel
                 return;
             }
 
-            if (!planPeriods.Success)
+            if (planPeriods?.Success != true)
             {
                 Error = "Unable to retrieve information about Periods";
                 return;
@@ -149,7 +150,7 @@ internal partial class SubscriptionViewModel : ObservableObject, ITabViewModel
             AccountEmail = accountInfo.Result.Email;
 
             Result3? currentPlan = planPeriods.Result.FirstOrDefault(x => x.Id == accountInfo.Result.PlanPeriodId);
-            AccountPlan = plans.Result.FirstOrDefault(x => x.Id == currentPlan.PlanId)?.Name;
+            AccountPlan = plans.Result.FirstOrDefault(x => x.Id == currentPlan?.PlanId)?.Name;
             var timeClosureDate = accountInfo.Result.ExpiresAt - DateTime.UtcNow;
             AccountSubscriptionInfo = $"{Math.Ceiling(Math.Max(0, timeClosureDate.TotalDays))} days • to {accountInfo.Result.ExpiresAt:d}";
 
