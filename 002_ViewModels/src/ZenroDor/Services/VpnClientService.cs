@@ -222,7 +222,8 @@ internal class VpnClientService
                     {
                         var received = await _p2pService.ReceiveData(outDataPackets, cancellationToken);
                         if (received is null || received.Length == 0) continue;
-                        received = [.. incompleteData, .. received];
+                        if (incompleteData.Length > 0)
+                            received = [.. incompleteData, .. received];
 
                         var offset = 0;
                         for (int messageSize; received.Length - offset >= 2; offset += 2 + messageSize)
