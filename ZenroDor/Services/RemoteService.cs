@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Text.Json.Serialization;
 using ZenroDor.Commons;
 using ZenroDor.Models;
 using ZenroDor.Services;
@@ -7,7 +6,6 @@ using ZenroDor.Services.Client;
 using System.Net.Http;
 using System.Security.Authentication;
 using Serilog;
-using Serilog.Core;
 
 namespace ZenroDor.Services;
 

@@ -1,12 +1,9 @@
-using ABI.Windows.Devices.Display.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
 using Serilog;
-using Serilog.Parsing;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Management;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 

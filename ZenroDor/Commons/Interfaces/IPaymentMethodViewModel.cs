@@ -10,7 +10,3 @@ namespace ZenroDor.Commons.Interfaces
         Task Purchase(PlanViewModel planViewModel, RemoteService remoteService);
     }
 }
-
-namespace ZenroDor.Components.ViewModels.PaymentMethods
-{
-}

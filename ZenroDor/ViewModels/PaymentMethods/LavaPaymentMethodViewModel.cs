@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using ZenroDor.Commons;
 using ZenroDor.Commons.Helpers;
 using ZenroDor.Commons.Interfaces;
-using ZenroDor.Components.ViewModels.PaymentMethods;
 using ZenroDor.ViewModels;
 
 namespace ZenroDor.ViewModels.PaymentMethods;
