@@ -33,8 +33,8 @@ namespace PeekVpn.Common
             var escaped = false;
             while (!cancellationToken.IsCancellationRequested)
             {
-                var chars = await stream.ReadAsync(buffer, cancellationToken);
-                var charCount = decoder.GetChars(buffer, 0, chars, receivedChars, 0);
+                var bytesRead = await stream.ReadAsync(buffer, cancellationToken);
+                var charCount = decoder.GetChars(buffer, 0, bytesRead, receivedChars, 0);
                 messageStringBuilder.Append(receivedChars, 0, charCount);
                 var complete = false;
                 foreach (var c in receivedChars.AsSpan(0, charCount))
@@ -46,7 +46,7 @@ namespace PeekVpn.Common
                     else if (!inString && c == '}') complete = --depth == 0;
                 }
 
-                if (chars == 0 || complete)
+                if (bytesRead == 0 || complete)
                 {
                     break;
                 }

@@ -17,7 +17,7 @@ internal class DataCounter
 
     private Timer _timer;
 
-    private DateTime _lastEraseData;
+    private DateTime _lastEraseDate;
 
     public void Start()
     {
@@ -30,18 +30,18 @@ internal class DataCounter
         _currentCell = new DatePeriodInfo();
         _statistic.Enqueue(_currentCell);
         _timer = new Timer(TimerTick);
-        _lastEraseData = DateTime.Now;
+        _lastEraseDate = DateTime.Now;
         _timer.Change(TickInterval, TickInterval);
     }
 
     private void TimerTick(object _)
     {
-        if (DateTime.Now - _lastEraseData < TickInterval)
+        if (DateTime.Now - _lastEraseDate < TickInterval)
         {
             return;
         }
 
-        _lastEraseData = DateTime.Now;
+        _lastEraseDate = DateTime.Now;
         _currentCell = new DatePeriodInfo();
         _statistic.Enqueue(_currentCell);
         if (_statistic.Count > BINS_NUMBER)

@@ -17,8 +17,8 @@ internal class DatePeriodInfo
         Interlocked.Add(ref _totalSent, sent);
     }
 
-    public void AddTotalReceived(long sent)
+    public void AddTotalReceived(long received)
     {
-        Interlocked.Add(ref _totalReceived, sent);
+        Interlocked.Add(ref _totalReceived, received);
     }
 }

@@ -71,8 +71,8 @@ internal static class DeviceHelper
     {
         return await Task.Run(async () =>
         {
-            var str = ($"{GetDeviceModel()}#{SystemUuid()}#{GetMachineGuid()}").CreateMD5Hash();
-            return $"H{str}X{str.Sum(x => x) / 4:X}".Substring(0, 36);
+            var hash = ($"{GetDeviceModel()}#{SystemUuid()}#{GetMachineGuid()}").CreateMD5Hash();
+            return $"H{hash}X{hash.Sum(x => x) / 4:X}".Substring(0, 36);
         });
     }
 }

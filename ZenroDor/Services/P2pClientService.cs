@@ -110,7 +110,7 @@ internal class P2pClientService
             await _communicationStream.DisposeAsync();
     }
 
-    public IPAddress[] GetExcludedIAddresses()
+    public IPAddress[] GetExcludedIpAddresses()
     {
         return [_serverInfo.EndPoint.Address];
     }

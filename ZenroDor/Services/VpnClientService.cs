@@ -173,14 +173,14 @@ internal class VpnClientService
     private async Task<AddressAllocatedMessage?> RequestAddressAllocation(ServerInfo serverInfo)
     {
         var timeout = TimeSpan.FromSeconds(60);
-        var tsc = new TaskCompletionSource<AddressAllocatedMessage>();
+        var tcs = new TaskCompletionSource<AddressAllocatedMessage>();
         MessageHandler? messageHandler = null;
         messageHandler = message =>
         {
             if (message is AddressAllocatedMessage allocatedMessage)
             {
                 _p2pService.OnMessage -= messageHandler;
-                tsc.SetResult(allocatedMessage!);
+                tcs.SetResult(allocatedMessage!);
             }
         };
         _p2pService.OnMessage += messageHandler;
@@ -191,9 +191,9 @@ internal class VpnClientService
             Dummy = "empty"
         });
 
-        if (await Task.WhenAny(tsc.Task, Task.Delay(timeout)) == tsc.Task && tsc.Task.IsCompleted)
+        if (await Task.WhenAny(tcs.Task, Task.Delay(timeout)) == tcs.Task && tcs.Task.IsCompleted)
         {
-            return tsc.Task.Result;
+            return tcs.Task.Result;
         }
         _p2pService.OnMessage -= messageHandler;
         return null;
@@ -233,8 +233,8 @@ internal class VpnClientService
                                 break;
                             var packet = received[(offset + 2)..(offset + 2 + messageSize)];
 
-                            var outPacket1 = WintunWrapper.WintunAllocateSendPacket(session, (uint)packet.Length);
-                            if (outPacket1 == nint.Zero)
+                            var outPacket = WintunWrapper.WintunAllocateSendPacket(session, (uint)packet.Length);
+                            if (outPacket == nint.Zero)
                             {
                                 if (Marshal.GetLastPInvokeError() == (int)WintunWrapper.WintunErrorCode.WintunRingCapacityExceeded)
                                 {
@@ -255,10 +255,10 @@ internal class VpnClientService
                             }
 
                             for (int i = 0; i < packet.Length; i++)
-                                Marshal.WriteByte(outPacket1, i, packet[i]);
+                                Marshal.WriteByte(outPacket, i, packet[i]);
 
                             _statistic.SetReceived(packet.Length);
-                            WintunWrapper.WintunSendPacket(session, outPacket1);
+                            WintunWrapper.WintunSendPacket(session, outPacket);
                         }
                         incompleteData = received[offset..];
                     }
@@ -372,13 +372,13 @@ internal class VpnClientService
         return session;
     }
 
-    public async Task<IPAddress[]> GetExcludedIAddresses()
+    public async Task<IPAddress[]> GetExcludedIpAddresses()
     {
         var splitTunnelList = await _splitTunnelService.GetExcludeList();
-        var p2bEndpoints = _p2pService.GetExcludedIAddresses();
-        var bEndpoint = new Uri(_remoteClientService.BaseUrl);
-        var peekApiIp = await DnsHelper.ResolveIpv4(bEndpoint.DnsSafeHost);
-        return p2bEndpoints
+        var p2pEndpoints = _p2pService.GetExcludedIpAddresses();
+        var apiUri = new Uri(_remoteClientService.BaseUrl);
+        var peekApiIp = await DnsHelper.ResolveIpv4(apiUri.DnsSafeHost);
+        return p2pEndpoints
                 .Concat(new IPAddress[] { peekApiIp })
                 .Concat(splitTunnelList)
                 .Distinct()
@@ -410,11 +410,11 @@ internal class VpnClientService
             var defaultInterfaceMetric = (uint)5000;//big number
             var vpnInterfaceMetric = (uint)5;
             //exclude vpn server ip from routing
-            var allExcludedIps = await GetExcludedIAddresses();
-            foreach (var excludedIpEp in allExcludedIps)
+            var allExcludedIps = await GetExcludedIpAddresses();
+            foreach (var excludedIp in allExcludedIps)
             {
                 NetworkConfigurator.AddRoute(
-                    excludedIpEp,
+                    excludedIp,
                     IPAddress.Broadcast,
                     defaultGateway,
                     defaultInterfaceIndex,

@@ -94,7 +94,7 @@ internal partial class GeneralViewModel : ObservableObject, ITabViewModel
         );
 
         ServersView = CollectionViewSource.GetDefaultView(Servers);
-        ServersView.Filter = FilterUsers;
+        ServersView.Filter = FilterServers;
 
         ServersView.CollectionChanged += ServersView_CollectionChanged;
 
@@ -161,7 +161,7 @@ internal partial class GeneralViewModel : ObservableObject, ITabViewModel
         UpdateServers();
     }
 
-    bool FilterUsers(object obj)
+    bool FilterServers(object obj)
     {
         var viewModel = obj as ServerViewModel;
         if (viewModel is null)

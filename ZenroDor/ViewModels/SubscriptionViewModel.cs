@@ -151,10 +151,10 @@ internal partial class SubscriptionViewModel : ObservableObject, ITabViewModel
 
             Result3? currentPlan = planPeriods.Result.FirstOrDefault(x => x.Id == accountInfo.Result.PlanPeriodId);
             AccountPlan = plans.Result.FirstOrDefault(x => x.Id == currentPlan?.PlanId)?.Name;
-            var timeClosureDate = accountInfo.Result.ExpiresAt - DateTime.UtcNow;
-            AccountSubscriptionInfo = $"{Math.Ceiling(Math.Max(0, timeClosureDate.TotalDays))} days • to {accountInfo.Result.ExpiresAt:d}";
+            var timeLeft = accountInfo.Result.ExpiresAt - DateTime.UtcNow;
+            AccountSubscriptionInfo = $"{Math.Ceiling(Math.Max(0, timeLeft.TotalDays))} days • to {accountInfo.Result.ExpiresAt:d}";
 
-            IsActiveSubscription = accountInfo.Result.Status == ResultStatus.Active && timeClosureDate > TimeSpan.Zero;
+            IsActiveSubscription = accountInfo.Result.Status == ResultStatus.Active && timeLeft > TimeSpan.Zero;
 
             var paidPlanPeriods = planPeriods.Result.Where(x => !x.IsTrial);
             IEnumerable<PaymentPeriodViewModel> paymentPeriods = paidPlanPeriods.GroupBy(pp => pp.BillingCycleDays,

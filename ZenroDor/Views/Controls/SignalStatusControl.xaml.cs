@@ -66,18 +66,18 @@ namespace ZenroDor.Views.Controls
             var defaultSolidColorBrush = new SolidColorBrush { Color = PassiveColor };
 
             // Signal brush
-            var as1 = ColorHelper.ToHSV(ActiveColor1);
-            var as2 = ColorHelper.ToHSV(ActiveColor2);
-            var holdHSV = HSV.RGBFromHSV(
-                Math.Min(as1.H, as2.H) + signal * Math.Abs(as1.H - as2.H),
-                Math.Min(as1.S, as2.S) + signal * Math.Abs(as1.S - as2.S),
-                as2.V
+            var active1 = ColorHelper.ToHSV(ActiveColor1);
+            var active2 = ColorHelper.ToHSV(ActiveColor2);
+            var signalRgb = HSV.RGBFromHSV(
+                Math.Min(active1.H, active2.H) + signal * Math.Abs(active1.H - active2.H),
+                Math.Min(active1.S, active2.S) + signal * Math.Abs(active1.S - active2.S),
+                active2.V
             );
-            var ac = holdHSV.Color();
+            var signalColor = signalRgb.Color();
 
             var signalStyleSolidColorBrush = new SolidColorBrush
             {
-                Color = ac
+                Color = signalColor
             };
 
             Bar1.Background = signal > 0 ? signalStyleSolidColorBrush : defaultSolidColorBrush;
