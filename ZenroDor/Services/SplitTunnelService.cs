@@ -16,9 +16,9 @@ namespace ZenroDor.Services
 
         public async Task<IEnumerable<IPAddress>> GetExcludeList()
         {
-            var splitTunnelingEnabled = await _storageService.ReadAsync<bool>("SplitTunnelingDisabled");
+            var splitTunnelingEnabled = await _storageService.ReadAsync<bool>(StorageKeys.SplitTunnelingEnabled);
             if (!splitTunnelingEnabled) return Array.Empty<IPAddress>();
-            var excludedAddresses = await _storageService.ReadAsync<ExcludedAddress[]>("ExcludedAddress");
+            var excludedAddresses = await _storageService.ReadAsync<ExcludedAddress[]>(StorageKeys.ExcludedAddress);
             excludedAddresses ??= Array.Empty<ExcludedAddress>();
             
             var watchList = new List<Task<IPAddress>>();

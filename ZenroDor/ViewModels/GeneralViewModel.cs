@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Threading;
 using ApiClient = ZenroDor.Services.Client;
+using ZenroDor.Models;
 using ZenroDor.Services;
 using System.Collections.Specialized;
 
@@ -204,7 +205,7 @@ internal partial class GeneralViewModel : ObservableObject, ITabViewModel
     {
         await _vpnClientService.Stop();
 
-        await _secureStorageService.WriteAsync("IsVpnStarted", false);
+        await _secureStorageService.WriteAsync(StorageKeys.IsVpnStarted, false);
     }
 
     [RelayCommand]
@@ -231,18 +232,18 @@ internal partial class GeneralViewModel : ObservableObject, ITabViewModel
 
         await _vpnClientService.Start(server.Iso3Code, server.CityName);
 
-        await _secureStorageService.WriteAsync("IsVpnStarted", true);
+        await _secureStorageService.WriteAsync(StorageKeys.IsVpnStarted, true);
     }
 
     public async Task OnLoad()
     {
-       IsAutoStartOn = await _secureStorageService.ReadAsync<bool>("AutoStartEnabled");
-       IsSplitTunnelingOn = await _secureStorageService.ReadAsync<bool>("SplitTunnelingDisabled");
-       IsKillSwitchOn = await _secureStorageService.ReadAsync<bool>("KillSwitchEnabled");
+       IsAutoStartOn = await _secureStorageService.ReadAsync<bool>(StorageKeys.AutoStartEnabled);
+       IsSplitTunnelingOn = await _secureStorageService.ReadAsync<bool>(StorageKeys.SplitTunnelingEnabled);
+       IsKillSwitchOn = await _secureStorageService.ReadAsync<bool>(StorageKeys.KillSwitchEnabled);
 
         await UpdateServers();
 
-        if (IsAutoStartOn && State == ClientStatus.Ready && await _secureStorageService.ReadAsync<bool>("IsVpnStarted"))
+        if (IsAutoStartOn && State == ClientStatus.Ready && await _secureStorageService.ReadAsync<bool>(StorageKeys.IsVpnStarted))
             await Connect();
 
         _refreshTimer.Tick += RefreshTick;

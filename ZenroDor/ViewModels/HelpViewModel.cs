@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using ZenroDor.Models;
 using ZenroDor.Services;
 using System.Threading.Tasks;
 using System.Windows;
@@ -58,7 +59,7 @@ namespace ZenroDor.ViewModels
         {
             AppVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-            var storedDeviceId = await _secureStorageService.ReadAsync<string>("DeviceId") ?? "";
+            var storedDeviceId = await _secureStorageService.ReadAsync<string>(StorageKeys.DeviceId) ?? "";
           
             var result = await _remoteService.GetAccountInfoAsync(false);
 

@@ -44,11 +44,11 @@ namespace ZenroDor.ViewModels
 
                 Status = $"Restoring settings";
 
-                var storedDeviceId = await _secureStorageService.ReadAsync<string>("DeviceId");
+                var storedDeviceId = await _secureStorageService.ReadAsync<string>(StorageKeys.DeviceId);
                 if (storedDeviceId == null)
                 {
                     storedDeviceId = await DeviceHelper.GetDeviceId();
-                    await _secureStorageService.WriteAsync("DeviceId", storedDeviceId);
+                    await _secureStorageService.WriteAsync(StorageKeys.DeviceId, storedDeviceId);
                 }
 
                 operationTime = 0;

@@ -18,7 +18,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
     [RelayCommand]
     private async Task ChangeIsSplitTunnelingEnabled()
     {
-        await _secureStorageService.WriteAsync("SplitTunnelingDisabled", IsSplitTunnelingEnabled.ToString());
+        await _secureStorageService.WriteAsync(StorageKeys.SplitTunnelingEnabled, IsSplitTunnelingEnabled.ToString());
     }
 
     #region Error
@@ -67,7 +67,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
     private async Task ChangeAutoRunVpn()
     {
         var oldValue = !AutoRunVpn;
-        await _secureStorageService.WriteAsync("AutoStartEnabled", (!oldValue).ToString());
+        await _secureStorageService.WriteAsync(StorageKeys.AutoStartEnabled, (!oldValue).ToString());
     }
 
     #endregion
@@ -80,7 +80,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
     private async Task ChangeKillSwitch()
     {
         var oldValue = !KillSwitch;
-        await _secureStorageService.WriteAsync("KillSwitchEnabled", (!oldValue).ToString());
+        await _secureStorageService.WriteAsync(StorageKeys.KillSwitchEnabled, (!oldValue).ToString());
     }
 
     #endregion
@@ -122,7 +122,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
 
     private async Task UpdateExcludedAddresses()
     {
-        await _secureStorageService.WriteAsync("ExcludedAddress", ExcludedAddress.Select(x => new ExcludedAddress
+        await _secureStorageService.WriteAsync(StorageKeys.ExcludedAddress, ExcludedAddress.Select(x => new ExcludedAddress
         {
             Value = x.Value,
             IsDomain = x.IsDomain,
@@ -152,7 +152,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
     {
         ErrorMessage = string.Empty;
         ShowProgress = true;
-        var excludedAddresses = await _secureStorageService.ReadAsync<ExcludedAddress[]>("ExcludedAddress") ?? [];
+        var excludedAddresses = await _secureStorageService.ReadAsync<ExcludedAddress[]>(StorageKeys.ExcludedAddress) ?? [];
         ExcludedAddress = new ObservableCollection<ExcludedAddressViewModel>(excludedAddresses.Select(x =>
             new ExcludedAddressViewModel
             {
@@ -162,9 +162,9 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
             }));
         try
         {
-            AutoRunVpn = await _secureStorageService.ReadAsync<bool>("AutoStartEnabled");
-            KillSwitch = await _secureStorageService.ReadAsync<bool>("KillSwitchEnabled");
-            IsSplitTunnelingEnabled = await _secureStorageService.ReadAsync<bool>("SplitTunnelingDisabled");
+            AutoRunVpn = await _secureStorageService.ReadAsync<bool>(StorageKeys.AutoStartEnabled);
+            KillSwitch = await _secureStorageService.ReadAsync<bool>(StorageKeys.KillSwitchEnabled);
+            IsSplitTunnelingEnabled = await _secureStorageService.ReadAsync<bool>(StorageKeys.SplitTunnelingEnabled);
         }
         catch (Exception exc)
         {
