@@ -62,12 +62,12 @@ internal class DataCounter
 
     public double GetDownloadSpeed()
     {
-        return _statistic.Max((DatePeriodInfo x) => x.TotalReceived) / TickInterval.TotalSeconds;
+        return _statistic.Max(x => x.TotalReceived) / TickInterval.TotalSeconds;
     }
 
     public double GetUploadSpeed()
     {
-        return _statistic.Max((DatePeriodInfo x) => x.TotalSent) / TickInterval.TotalSeconds;
+        return _statistic.Max(x => x.TotalSent) / TickInterval.TotalSeconds;
     }
 
     public void SetError(long errors)

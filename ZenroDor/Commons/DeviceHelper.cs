@@ -69,7 +69,7 @@ internal static class DeviceHelper
 
     public static async Task<string> GetDeviceId()
     {
-        return await Task.Run(async () =>
+        return await Task.Run(() =>
         {
             var hash = ($"{GetDeviceModel()}#{SystemUuid()}#{GetMachineGuid()}").CreateMD5Hash();
             return $"H{hash}X{hash.Sum(x => x) / 4:X}".Substring(0, 36);

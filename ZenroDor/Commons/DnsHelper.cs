@@ -16,7 +16,7 @@ internal static class DnsHelper
             return cached;
         }
 
-        IPAddress result = (await Dns.GetHostAddressesAsync(host)).Where((IPAddress x) => x.GetAddressBytes().Length == 4)?.FirstOrDefault();
+        IPAddress result = (await Dns.GetHostAddressesAsync(host)).Where(x => x.GetAddressBytes().Length == 4).FirstOrDefault();
         _cache.TryAdd(host, result);
         return result;
     }

@@ -159,7 +159,7 @@ internal class RemoteService
     {
         return await Task.Run(async () =>
         {
-            var client = (_client ?? GetClient());
+            var client = GetClient();
             var response = await client.V1LoginAsync(new Body()
             {
                 DeviceId = deviceId
@@ -176,7 +176,7 @@ internal class RemoteService
         {
             try
             {
-                var client = (_client ?? GetClient());
+                var client = GetClient();
                 int randomValue = Random.Shared.Next(0, 10000);
                 using var cts = new CancellationTokenSource();
                 cts.CancelAfter(10000);

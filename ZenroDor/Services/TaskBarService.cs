@@ -33,7 +33,7 @@ internal class TaskBarService
             contextMenu.Items.Add(new MenuItem()
             {
                 Header = "About",
-                Command = new RelayCommand(async () =>
+                Command = new RelayCommand(() =>
                 {
                     (_mainViewModel.ContentViewModel as ViewModels.HomeViewModel)?.GoToHelp();
                     _mainViewModel.RestoreWindow();

@@ -407,8 +407,8 @@ internal class VpnClientService
             var defaultInterfaceName = _defaultNetworkConfig.DefaultInterfaceName;
             var defaultInterfaceIndex = _defaultNetworkConfig.DefaultInterfaceIndex;
 
-            var defaultInterfaceMetric = (uint)5000;//big number
-            var vpnInterfaceMetric = (uint)5;
+            uint defaultInterfaceMetric = 5000;//big number
+            uint vpnInterfaceMetric = 5;
             //exclude vpn server ip from routing
             var allExcludedIps = await GetExcludedIpAddresses();
             foreach (var excludedIp in allExcludedIps)

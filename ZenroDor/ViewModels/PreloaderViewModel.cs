@@ -42,7 +42,7 @@ namespace ZenroDor.ViewModels
                     operationTime++;
                 }
 
-                Status = $"Restoring settings";
+                Status = "Restoring settings";
 
                 var storedDeviceId = await _secureStorageService.ReadAsync<string>(StorageKeys.DeviceId);
                 if (storedDeviceId == null)
@@ -72,7 +72,7 @@ namespace ZenroDor.ViewModels
             }
             catch (Exception e)
             {
-                Status = $"Unexpected error";
+                Status = "Unexpected error";
                 Log.Logger.Error(e, "Preloader unexpected error.");
                 return;
             }

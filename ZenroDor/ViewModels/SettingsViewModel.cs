@@ -66,8 +66,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
     [RelayCommand]
     private async Task ChangeAutoRunVpn()
     {
-        var oldValue = !AutoRunVpn;
-        await _secureStorageService.WriteAsync(StorageKeys.AutoStartEnabled, (!oldValue).ToString());
+        await _secureStorageService.WriteAsync(StorageKeys.AutoStartEnabled, AutoRunVpn.ToString());
     }
 
     #endregion
@@ -79,8 +78,7 @@ internal partial class SettingsViewModel(SecureStorageService secureStorageServi
     [RelayCommand]
     private async Task ChangeKillSwitch()
     {
-        var oldValue = !KillSwitch;
-        await _secureStorageService.WriteAsync(StorageKeys.KillSwitchEnabled, (!oldValue).ToString());
+        await _secureStorageService.WriteAsync(StorageKeys.KillSwitchEnabled, KillSwitch.ToString());
     }
 
     #endregion
